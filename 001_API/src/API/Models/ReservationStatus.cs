@@ -1,0 +1,8 @@
+namespace API.Models;
+public enum ReservationStatus
+{
+    Proposed,
+    Accepted,
+    Declined,
+    Cancelled
+}
