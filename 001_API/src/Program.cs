@@ -5,7 +5,6 @@ using API.Hubs;
 using API.Models;
 using API.Services;
 using API.Tablets;
-using API.Tablets.Models;
 using AutoMapper;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authorization;
@@ -28,6 +27,10 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddControllers();
 builder.Services.AddEndpointsApiExplorer();
 builder.Services.AddAutoMapper(typeof(MappingProfiles));
+// Identity first: it sets cookie default schemes that the JWT defaults below must override.
+builder.Services.AddIdentity<Tenant, IdentityRole>()
+.AddEntityFrameworkStores<ApplicationDbContext>();
+
 var JWTSettings = builder.Configuration.GetSection("JWTSettings");
 builder.Services.AddAuthentication(options =>
 {
@@ -58,7 +61,7 @@ builder.Services.AddAuthorization();
 var dbPath = Environment.GetEnvironmentVariable("DB_PATH") ?? "clubhouse.db";
 builder.Services.AddDbContext<ApplicationDbContext>(options =>
 {
-    options.UseNpgsql(connectionString: $"DataSource={dbPath}");
+    options.UseNpgsql(connectionString: $"{builder.Configuration.GetConnectionString("Postgres")};Database={dbPath}");
 });
 
 builder.Services.AddSwaggerGen(options =>
@@ -86,9 +89,6 @@ builder.Services.AddCors(options =>
 
 // Add dependency injection
 
-builder.Services.AddIdentity<Tenant, IdentityRole>()
-.AddEntityFrameworkStores<ApplicationDbContext>();
-
 builder.Services.AddSignalR();
 
 builder.Services.AddScoped<AgoraCommands>();
@@ -104,6 +104,8 @@ var app = builder.Build();
 using var scope = app.Services.CreateScope();
 var services = scope.ServiceProvider;
 var dbContext = services.GetRequiredService<ApplicationDbContext>();
+if (await dbContext.Database.EnsureCreatedAsync())
+{
 var initialRoles = await dbContext.Database.ExecuteSqlRawAsync(
     $@"
     INSERT INTO AspNetRoles (Id, Name, NormalizedName) VALUES ('2a098c9b-9a02-4195-9cb6-7429ae180019', 'Admin', 'ADMIN');
@@ -111,6 +113,7 @@ var initialRoles = await dbContext.Database.ExecuteSqlRawAsync(
     INSERT INTO AspNetRoles (Id, Name, NormalizedName) VALUES ('d3340d05-add5-431e-8e52-e1a0be720b73', 'Moderator', 'MODERATOR');
 ");
 Console.WriteLine(initialRoles);
+}
 var clubhouseService = services.GetRequiredService<DomainStack>();
 await clubhouseService.SetUpClubhouseName();
 

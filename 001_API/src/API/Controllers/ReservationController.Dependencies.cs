@@ -1,0 +1,18 @@
+using API.Data;
+using API.Entities;
+using API.Hubs;
+using API.Services;
+using AutoMapper;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.SignalR;
+
+namespace API.Controllers;
+
+public partial class ReservationController(
+    ApplicationDbContext dbContext,
+    IMapper mapper,
+    TenantService tenantService,
+    EventPipelineFactory pipeline,
+    IHubContext<ReservationHub, INotificationClient> reservationHub,
+    IHubContext<BalanceHub, INotificationClient> balanceHub,
+    UserManager<Tenant> userManager);

@@ -1,0 +1,4 @@
+using API.Data;
+
+namespace API.Controllers;
+public partial class TransactionController(ApplicationDbContext dbContext);

@@ -1,0 +1,6 @@
+namespace API.Dtos;
+public class ApproveReservationDto
+{
+    public Guid ReservationId { get; set; }
+    public bool IsApproved { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace API.Dtos;
+public class CancelReservationDto
+{
+    public Guid ReservationId { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace API.Hubs;
+public interface INotificationClient
+{
+    Task ReceiveNotification(string message);
+}

@@ -1,0 +1,5 @@
+namespace API.Models;
+public static class Roles
+{
+    public const string User = "User";
+}

@@ -1,0 +1,7 @@
+namespace API.Models;
+public enum TransactionActions
+{
+    Proposed,
+    Declined,
+    Cancelled
+}

@@ -1,0 +1,2 @@
+namespace API.Services;
+public record EmailRecipient(string Address);

@@ -1,0 +1,9 @@
+namespace API.Services;
+public enum EmailTemplate
+{
+    NewReservation,
+    ProposedReservation,
+    ApproveReservation,
+    DenyReservation,
+    CancelReservation
+}

@@ -1,0 +1,9 @@
+using API.Models;
+
+namespace API.Services;
+public class Event
+{
+    public EmailTemplate Template { get; set; }
+    public EmailRecipient To { get; set; } = null!;
+    public Reservation Payload { get; set; } = null!;
+}
