@@ -40,13 +40,11 @@ namespace API.Controllers
             }
 
             var hubContext = HttpContext.RequestServices.GetRequiredService<IHubContext<ParkingSessionHub>>();
-            var activeSessions = _context.ParkingSessions.CountAsync(ps => ps.ExitTime == null);
-            var availableSlots = _context.ParkingSlots.CountAsync(s => s.IsAvailable && !s.IsOccupied);
+            var activeSessions = await _context.ParkingSessions.CountAsync(ps => ps.ExitTime == null);
+            var availableSlots = await _context.ParkingSlots.CountAsync(s => s.IsAvailable && !s.IsOccupied);
 
-            await Task.WhenAll(activeSessions, availableSlots);
-
-            await hubContext.Clients.All.SendAsync("UpdateAvailableSlots", availableSlots.Result);
-            await hubContext.Clients.All.SendAsync("UpdateActiveSessions", activeSessions.Result);
+            await hubContext.Clients.All.SendAsync("UpdateAvailableSlots", availableSlots);
+            await hubContext.Clients.All.SendAsync("UpdateActiveSessions", activeSessions);
 
             return Ok("Car entered parking successfully.");
         }
@@ -106,13 +104,12 @@ namespace API.Controllers
 
 
                 var hubContext = HttpContext.RequestServices.GetRequiredService<IHubContext<ParkingSessionHub>>();
-                var activeSessionsTask = _context.ParkingSessions.CountAsync(ps => ps.ExitTime == null);
-                var todayParkingSessionsTask = _context.ParkingSessions.Where(ps => ps.EntryTime.Date == DateTime.Today && ps.ExitTime != null && ps.IsPaid).CountAsync();
-                var availableSlots = _context.ParkingSlots.CountAsync(s => s.IsAvailable && !s.IsOccupied);
-                await Task.WhenAll(activeSessionsTask, todayParkingSessionsTask, availableSlots);
-                await hubContext.Clients.All.SendAsync("UpdateActiveSessions", activeSessionsTask.Result);
-                await hubContext.Clients.All.SendAsync("UpdateParkingSessionsToday", todayParkingSessionsTask.Result);
-                await hubContext.Clients.All.SendAsync("UpdateAvailableSlots", availableSlots.Result);
+                var activeSessionsTask = await _context.ParkingSessions.CountAsync(ps => ps.ExitTime == null);
+                var todayParkingSessionsTask = await _context.ParkingSessions.Where(ps => ps.EntryTime.Date == DateTime.Today && ps.ExitTime != null && ps.IsPaid).CountAsync();
+                var availableSlots = await _context.ParkingSlots.CountAsync(s => s.IsAvailable && !s.IsOccupied);
+                await hubContext.Clients.All.SendAsync("UpdateActiveSessions", activeSessionsTask);
+                await hubContext.Clients.All.SendAsync("UpdateParkingSessionsToday", todayParkingSessionsTask);
+                await hubContext.Clients.All.SendAsync("UpdateAvailableSlots", availableSlots);
 
 
                 return Ok(result);
