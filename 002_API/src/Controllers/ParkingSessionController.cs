@@ -104,11 +104,11 @@ namespace API.Controllers
 
 
                 var hubContext = HttpContext.RequestServices.GetRequiredService<IHubContext<ParkingSessionHub>>();
-                var activeSessionsTask = await _context.ParkingSessions.CountAsync(ps => ps.ExitTime == null);
-                var todayParkingSessionsTask = await _context.ParkingSessions.Where(ps => ps.EntryTime.Date == DateTime.Today && ps.ExitTime != null && ps.IsPaid).CountAsync();
+                var activeSessions = await _context.ParkingSessions.CountAsync(ps => ps.ExitTime == null);
+                var todayParkingSessions = await _context.ParkingSessions.Where(ps => ps.EntryTime.Date == DateTime.Today && ps.ExitTime != null && ps.IsPaid).CountAsync();
                 var availableSlots = await _context.ParkingSlots.CountAsync(s => s.IsAvailable && !s.IsOccupied);
-                await hubContext.Clients.All.SendAsync("UpdateActiveSessions", activeSessionsTask);
-                await hubContext.Clients.All.SendAsync("UpdateParkingSessionsToday", todayParkingSessionsTask);
+                await hubContext.Clients.All.SendAsync("UpdateActiveSessions", activeSessions);
+                await hubContext.Clients.All.SendAsync("UpdateParkingSessionsToday", todayParkingSessions);
                 await hubContext.Clients.All.SendAsync("UpdateAvailableSlots", availableSlots);
 
 
