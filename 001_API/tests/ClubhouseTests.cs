@@ -6,7 +6,6 @@ using System.Text.Json;
 using API.Data;
 using API.Entities;
 using API.Models;
-using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.SignalR.Client;
 
 namespace Tests;
@@ -49,13 +48,7 @@ public class ClubhouseTests(ClubhouseFixture fixture) : IClassFixture<ClubhouseF
 
     [Fact]
     public async Task C0_SecondStartOnTheSameDatabase_ServesSwaggerAndHubs()
-    {
-        fixture.Client();
-        using var second = new WebApplicationFactory<Program>();
-        var client = second.CreateClient();
-        (await client.GetAsync("swagger/v1/swagger.json")).EnsureSuccessStatusCode();
-        (await client.PostAsync("balanceHub/negotiate?negotiateVersion=1", null)).EnsureSuccessStatusCode();
-    }
+        => await fixture.StartAgain("balanceHub");
 
     [Fact]
     public async Task C1_SignIn_TokenCarriesIdEmailAndRole_NoTokenIs401()

@@ -45,6 +45,16 @@ public class ProgramFixture<TUser, TContext> : IDisposable where TUser : Identit
         return Client(body!["token"]);
     }
 
+    // Starts the program a second time on the database the first start created.
+    public async Task StartAgain(string hubPath)
+    {
+        Client();
+        using var second = new WebApplicationFactory<Program>();
+        var client = second.CreateClient();
+        (await client.GetAsync("swagger/v1/swagger.json")).EnsureSuccessStatusCode();
+        (await client.PostAsync($"{hubPath}/negotiate?negotiateVersion=1", null)).EnsureSuccessStatusCode();
+    }
+
     public async Task<HubConnection> Hub(string path)
     {
         var server = Factory.Server;

@@ -5,7 +5,6 @@ using System.Security.Claims;
 using System.Text.Json;
 using API.Data;
 using API.Models;
-using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.SignalR.Client;
 
 namespace Tests;
@@ -37,13 +36,7 @@ public class ParkingTests(ParkingFixture fixture) : IClassFixture<ParkingFixture
 
     [Fact]
     public async Task P0_SecondStartOnTheSameDatabase_ServesSwaggerAndHub()
-    {
-        fixture.Client();
-        using var second = new WebApplicationFactory<Program>();
-        var client = second.CreateClient();
-        (await client.GetAsync("swagger/v1/swagger.json")).EnsureSuccessStatusCode();
-        (await client.PostAsync("parkingSessionHub/negotiate?negotiateVersion=1", null)).EnsureSuccessStatusCode();
-    }
+        => await fixture.StartAgain("parkingSessionHub");
 
     [Fact]
     public async Task P1_SignIn_TokenCarriesIdAndRole_AdminEndpointsRefuseOthers()
