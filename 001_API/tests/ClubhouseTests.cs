@@ -75,7 +75,7 @@ public class ClubhouseTests(ClubhouseFixture fixture) : IClassFixture<ClubhouseF
     }
 
     [Fact]
-    public async Task C3_Decline_RefundsAndMails_UnknownIs400()
+    public async Task C3_Decline_RefundsOnceAndMails_UnknownIs400()
     {
         var email = NewEmail();
         var id = await Propose(await fixture.SignIn(email), 3);
@@ -84,6 +84,7 @@ public class ClubhouseTests(ClubhouseFixture fixture) : IClassFixture<ClubhouseF
         (await Post(admin, "ApproveReservation", new { ReservationId = id, IsApproved = false })).EnsureSuccessStatusCode();
         Assert.Equal(50m, (await TransactionOf(id, "Declined")).GetProperty("cost").GetDecimal());
         Assert.True(Mailed(email, "Reservation declined"));
+        Assert.Equal(HttpStatusCode.BadRequest, (await Post(admin, "ApproveReservation", new { ReservationId = id, IsApproved = false })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await Post(admin, "ApproveReservation", new { ReservationId = Guid.NewGuid(), IsApproved = true })).StatusCode);
     }
 
@@ -112,7 +113,7 @@ public class ClubhouseTests(ClubhouseFixture fixture) : IClassFixture<ClubhouseF
     }
 
     [Fact]
-    public async Task C6_Cancel_RefundsAndMails_OtherTenantIs403_UnknownIs400()
+    public async Task C6_Cancel_RefundsOnceAndMails_OtherTenantIs403_AdminMay_UnknownIs400()
     {
         var email = NewEmail();
         var tenant = await fixture.SignIn(email);
@@ -121,8 +122,11 @@ public class ClubhouseTests(ClubhouseFixture fixture) : IClassFixture<ClubhouseF
         Assert.Equal(HttpStatusCode.Forbidden, (await Post(await fixture.SignIn(NewEmail()), "CancelReservation", new { ReservationId = id })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await Post(tenant, "CancelReservation", new { ReservationId = Guid.NewGuid() })).StatusCode);
         (await Post(tenant, "CancelReservation", new { ReservationId = id })).EnsureSuccessStatusCode();
+        Assert.Equal(HttpStatusCode.BadRequest, (await Post(tenant, "CancelReservation", new { ReservationId = id })).StatusCode);
         Assert.Equal(50m, (await TransactionOf(id, "Cancelled")).GetProperty("cost").GetDecimal());
         Assert.True(Mailed(email, "Reservation cancelled"));
+        var other = await Propose(tenant, 4);
+        (await Post(await fixture.SignIn(NewEmail(), admin: true), "CancelReservation", new { ReservationId = other })).EnsureSuccessStatusCode();
     }
 
     [Fact]

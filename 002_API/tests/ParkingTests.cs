@@ -138,7 +138,7 @@ public class ParkingTests(ParkingFixture fixture) : IClassFixture<ParkingFixture
     }
 
     [Fact]
-    public async Task P8_P10_Reserve_WithOwnCar_ApproveTakesTheSlot_CancelFreesIt()
+    public async Task P8_P10_Reserve_WithOwnCar_ApproveTakesTheSlot_OnlyItsCancelFreesIt()
     {
         var admin = await fixture.SignIn(admin: true);
         var slot = await NewSlot(admin);
@@ -147,11 +147,18 @@ public class ParkingTests(ParkingFixture fixture) : IClassFixture<ParkingFixture
         var start = DateTime.Now.AddHours(1);
         (await Post(user, "Reservation/ProposeReservation", new { SlotId = slot, CarId = car, ReservationTime = start, EndTime = start.AddHours(2) })).EnsureSuccessStatusCode();
         var id = (await Get(user, "api/Reservation/GetUserReservations")).EnumerateArray().Single(r => r.GetProperty("carLicensePlate").GetString() == "CA1234").GetProperty("id").GetGuid();
+        var rival = await fixture.SignIn();
+        var rivalCar = (await (await Post(rival, "Car/AddCar", new { LicensePlate = "CB1234", Make = "VW", Model = "Golf" })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetGuid();
+        (await Post(rival, "Reservation/ProposeReservation", new { SlotId = slot, CarId = rivalCar, ReservationTime = start, EndTime = start.AddHours(2) })).EnsureSuccessStatusCode();
+        var rivalId = (await Get(rival, "api/Reservation/GetUserReservations"))[0].GetProperty("id").GetGuid();
         Assert.Contains((await Get(admin, "api/Reservation/GetAllReservations")).EnumerateArray(), r => r.GetProperty("id").GetGuid() == id);
         Assert.Contains((await Get(admin, "api/Reservation/GetLastProposedReservations")).EnumerateArray(), r => r.GetProperty("id").GetGuid() == id);
 
         Assert.Equal(HttpStatusCode.BadRequest, (await Post(admin, "Reservation/ApproveReservation", new { ReservationId = Guid.NewGuid(), IsApproved = true })).StatusCode);
         (await Post(admin, "Reservation/ApproveReservation", new { ReservationId = id, IsApproved = true })).EnsureSuccessStatusCode();
+        Assert.DoesNotContain((await Get(user, "api/Reservation/GetAvailableSlots")).EnumerateArray(), s => s.GetProperty("id").GetGuid() == slot);
+        (await Post(rival, "Reservation/CancelReservation", new { ReservationId = rivalId })).EnsureSuccessStatusCode();
+        (await admin.DeleteAsync($"api/Reservation/DeleteReservation/{rivalId}")).EnsureSuccessStatusCode();
         Assert.DoesNotContain((await Get(user, "api/Reservation/GetAvailableSlots")).EnumerateArray(), s => s.GetProperty("id").GetGuid() == slot);
         Assert.Equal(HttpStatusCode.NotFound, (await Post(await fixture.SignIn(), "Reservation/CancelReservation", new { ReservationId = id })).StatusCode);
         (await Post(user, "Reservation/CancelReservation", new { ReservationId = id })).EnsureSuccessStatusCode();

@@ -165,7 +165,7 @@ public class ReservationController : ControllerBase
         {
             return NotFound("Parking slot not found.");
         }
-        slot.IsAvailable = true;
+        slot.IsAvailable = !await _context.Reservations.AnyAsync(r => r.ParkingSlotId == slot.Id && r.Id != reservation.Id && r.Status == ReservationStatus.Accepted);
         
         await _context.SaveChangesAsync();
         
@@ -187,7 +187,7 @@ public class ReservationController : ControllerBase
         {
             return NotFound("Parking slot not found.");
         }
-        slot.IsAvailable = true;
+        slot.IsAvailable = !await _context.Reservations.AnyAsync(r => r.ParkingSlotId == slot.Id && r.Id != reservation.Id && r.Status == ReservationStatus.Accepted);
 
         _context.Reservations.Remove(reservation);
         await _context.SaveChangesAsync();

@@ -1,9 +1,7 @@
 using API.Data;
-using API.Entities;
 using API.Hubs;
 using API.Services;
 using AutoMapper;
-using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.SignalR;
 
 namespace API.Controllers;
@@ -14,5 +12,4 @@ public partial class ReservationController(
     TenantService tenantService,
     EventPipelineFactory pipeline,
     IHubContext<ReservationHub, INotificationClient> reservationHub,
-    IHubContext<BalanceHub, INotificationClient> balanceHub,
-    UserManager<Tenant> userManager);
+    IHubContext<BalanceHub, INotificationClient> balanceHub);

@@ -66,7 +66,8 @@ namespace API.Controllers
         public async Task<IActionResult> ApproveReservation([FromBody] ApproveReservationDto approveReservationDto)
         {
             var reservation = await dbContext.Reservations.Include(x=>x.Tenant).SingleOrDefaultAsync(x=>x.Id == approveReservationDto.ReservationId);
-            if (reservation is null)
+            if (reservation is null ||
+                !approveReservationDto.IsApproved && reservation.Status is ReservationStatus.Declined or ReservationStatus.Cancelled)
             {
                 return BadRequest();
             }
@@ -140,13 +141,13 @@ namespace API.Controllers
                 .Include(x=>x.Tenant)
                 .SingleOrDefaultAsync(x=>x.Id == cancelReservationDto.ReservationId);
             
-            if (reservation is null)
+            if (reservation is null || reservation.Status is ReservationStatus.Declined or ReservationStatus.Cancelled)
             {
                 return BadRequest();
             }
             
             if (reservation is not null &&
-                userManager.IsInRoleAsync(reservation.Tenant!, Roles.User).Result &&
+                !User.IsInRole("Admin") &&
                 reservation.TenantId != tenantService.GetCurrentUser().Id)
             {
                 return Forbid();

@@ -1,5 +1,0 @@
-namespace API.Models;
-public static class Roles
-{
-    public const string User = "User";
-}
