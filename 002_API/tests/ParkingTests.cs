@@ -158,6 +158,7 @@ public class ParkingTests(ParkingFixture fixture) : IClassFixture<ParkingFixture
         (await Post(admin, "Reservation/ApproveReservation", new { ReservationId = id, IsApproved = true })).EnsureSuccessStatusCode();
         Assert.DoesNotContain((await Get(user, "api/Reservation/GetAvailableSlots")).EnumerateArray(), s => s.GetProperty("id").GetGuid() == slot);
         (await Post(rival, "Reservation/CancelReservation", new { ReservationId = rivalId })).EnsureSuccessStatusCode();
+        Assert.DoesNotContain((await Get(user, "api/Reservation/GetAvailableSlots")).EnumerateArray(), s => s.GetProperty("id").GetGuid() == slot);
         (await admin.DeleteAsync($"api/Reservation/DeleteReservation/{rivalId}")).EnsureSuccessStatusCode();
         Assert.DoesNotContain((await Get(user, "api/Reservation/GetAvailableSlots")).EnumerateArray(), s => s.GetProperty("id").GetGuid() == slot);
         Assert.Equal(HttpStatusCode.NotFound, (await Post(await fixture.SignIn(), "Reservation/CancelReservation", new { ReservationId = id })).StatusCode);
