@@ -92,7 +92,7 @@ builder.Services.AddCors(options =>
 builder.Services.AddSignalR();
 
 builder.Services.AddScoped<AgoraCommands>();
-builder.Services.AddScoped<DomainStack>();
+builder.Services.AddScoped<ClubhouseService>();
 builder.Services.AddScoped<EventPipelineFactory>();
 builder.Services.AddScoped<TenantService>();
 builder.Services.AddScoped<ReservationHub>();
@@ -114,7 +114,7 @@ var initialRoles = await dbContext.Database.ExecuteSqlRawAsync(
 ");
 Console.WriteLine(initialRoles);
 }
-var clubhouseService = services.GetRequiredService<DomainStack>();
+var clubhouseService = services.GetRequiredService<ClubhouseService>();
 await clubhouseService.SetUpClubhouseName();
 
 app.UseSwagger();

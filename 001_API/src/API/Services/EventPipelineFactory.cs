@@ -15,7 +15,7 @@ public class EventPipelineFactory(IConfiguration configuration)
             _ => "Reservation cancelled",
         };
         var smtp = configuration.GetSection("Smtp");
-        using var message = new MailMessage(smtp["From"]!, @event.To.Address, $"{DomainStack.ClubhouseName}: {subject}",
+        using var message = new MailMessage(smtp["From"]!, @event.To.Address, $"{ClubhouseService.ClubhouseName}: {subject}",
             $"{subject}: {reservation.Start:dd-MM-yyyy HH:mm} to {reservation.End:dd-MM-yyyy HH:mm}, cost {reservation.Cost}.");
         using var client = new SmtpClient(smtp["Host"], smtp.GetValue<int>("Port"));
         await client.SendMailAsync(message);

@@ -1,5 +1,5 @@
 namespace API.Services;
-public class DomainStack(IConfiguration configuration)
+public class ClubhouseService(IConfiguration configuration)
 {
     public static string ClubhouseName { get; private set; } = string.Empty;
 
