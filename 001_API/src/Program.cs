@@ -93,7 +93,7 @@ builder.Services.AddSignalR();
 
 builder.Services.AddScoped<AgoraCommands>();
 builder.Services.AddScoped<ClubhouseService>();
-builder.Services.AddScoped<EventPipelineFactory>();
+builder.Services.AddScoped<EmailService>();
 builder.Services.AddScoped<TenantService>();
 builder.Services.AddScoped<ReservationHub>();
 builder.Services.AddScoped<BalanceHub>();

@@ -10,6 +10,6 @@ public partial class ReservationController(
     ApplicationDbContext dbContext,
     IMapper mapper,
     TenantService tenantService,
-    EventPipelineFactory pipeline,
+    EmailService emailService,
     IHubContext<ReservationHub, INotificationClient> reservationHub,
     IHubContext<BalanceHub, INotificationClient> balanceHub);

@@ -42,13 +42,13 @@ namespace API.Controllers
             
             await dbContext.SaveChangesAsync();
 
-            await pipeline.RunAsync(new Event
+            await emailService.SendEmailAsync(new EmailMessage
             {
                 Template = EmailTemplate.NewReservation,
                 To = new EmailRecipient(tenantService.GetCurrentUser().Email!),
                 Payload = reservation,
             });
-            await pipeline.RunAsync(new Event
+            await emailService.SendEmailAsync(new EmailMessage
             {
                 Template = EmailTemplate.ProposedReservation,
                 To = new EmailRecipient(tenantService.GetCurrentUser().Email!),
@@ -94,7 +94,7 @@ namespace API.Controllers
                 ? EmailTemplate.ApproveReservation
                 : EmailTemplate.DenyReservation;
             
-            await pipeline.RunAsync(new Event
+            await emailService.SendEmailAsync(new EmailMessage
             {
                 Template = template,
                 To = new EmailRecipient(reservation.Tenant!.Email!),
@@ -166,7 +166,7 @@ namespace API.Controllers
             
             await dbContext.SaveChangesAsync();
             
-            await pipeline.RunAsync(new Event
+            await emailService.SendEmailAsync(new EmailMessage
             {
                 Template = EmailTemplate.CancelReservation,
                 To = new EmailRecipient(reservation.Tenant!.Email!),

@@ -1,7 +1,7 @@
 using API.Models;
 
 namespace API.Services;
-public class Event
+public class EmailMessage
 {
     public EmailTemplate Template { get; set; }
     public EmailRecipient To { get; set; } = null!;
