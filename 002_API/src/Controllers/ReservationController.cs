@@ -5,6 +5,7 @@ using API.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using System.Security.Claims;
 
 namespace API.Controllers;
 
@@ -51,7 +52,7 @@ public class ReservationController : ControllerBase
     [HttpPost("ProposeReservation")]
     public async Task<IActionResult> ProposeReservation([FromBody] ReservationDto reservationDto)
     {
-        var userId = User.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")?.Value;
+        var userId = User.FindFirst(ClaimTypes.NameIdentifier)?.Value;
         if (userId == null)
         {
             return Unauthorized("User ID not found in token.");
@@ -116,7 +117,7 @@ public class ReservationController : ControllerBase
     [HttpGet("GetUserReservations")]
     public async Task<IActionResult> GetUserReservations()
     {
-        var userId = User.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")?.Value;
+        var userId = User.FindFirst(ClaimTypes.NameIdentifier)?.Value;
         if (userId == null)
         {
             return Unauthorized("User ID not found in token.");
@@ -144,7 +145,7 @@ public class ReservationController : ControllerBase
     [Authorize(Roles = "User, Admin")]
     public async Task<IActionResult> CancelReservation(CancelReservationDto cancelReservationDto)
     {
-        var userId = User.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")?.Value; // User ID from JWT
+        var userId = User.FindFirst(ClaimTypes.NameIdentifier)?.Value; // User ID from JWT
         if (userId == null)
         {
             return Unauthorized("User ID not found in token.");
