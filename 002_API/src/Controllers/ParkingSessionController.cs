@@ -187,7 +187,7 @@ namespace API.Controllers
         [HttpGet("GetAllParkingSessions")]
         public async Task<IActionResult> GetAllParkingSessions()
         {
-            var parkinSessions = await _context.ParkingSessions
+            var parkingSessions = await _context.ParkingSessions
     .Include(ps => ps.ParkingSlot) // join към ParkingSlot
     .Select(ps => new
     {
@@ -200,7 +200,7 @@ namespace API.Controllers
     })
     .ToListAsync();
 
-            return Ok(parkinSessions);
+            return Ok(parkingSessions);
         }
     }
 }

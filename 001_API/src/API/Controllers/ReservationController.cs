@@ -110,8 +110,7 @@ namespace API.Controllers
         [HttpGet("GetAvailableSlots")]
         public async Task<IActionResult> GetAvailableSlots()
         {
-            var query = dbContext.Reservations.Where(x=>x.Status == ReservationStatus.Accepted);
-            var reservations = await query.ToListAsync();
+            var reservations = await dbContext.Reservations.Where(x=>x.Status == ReservationStatus.Accepted).ToListAsync();
 
             var result = new List<ReservationSlotsDto>();
 
@@ -158,7 +157,7 @@ namespace API.Controllers
             dbContext.Transactions.Add(new Transaction
             {
                 Action = TransactionActions.Cancelled,
-                Cost = reservation!.Cost,
+                Cost = reservation.Cost,
                 ReservationId = reservation.Id,
                 CreatedAt = DateTime.UtcNow,
                 TenantId = reservation.TenantId
@@ -189,7 +188,7 @@ namespace API.Controllers
                 return BadRequest(new { message = "Can't delete non-cancelled reservations!" });
             }
 
-            dbContext.Reservations.Remove(reservation!);
+            dbContext.Reservations.Remove(reservation);
             await dbContext.SaveChangesAsync();
             return Ok(new { message = "Reservation deleted successfully" });
         }

@@ -25,8 +25,7 @@ namespace API.Controllers
         {
             var monthAgo = DateTime.UtcNow.AddMonths(-1);
             
-            var query = dbContext.Transactions.Where(x=>x.CreatedAt > monthAgo);
-            var transactions = await query.ToListAsync();
+            var transactions = await dbContext.Transactions.Where(x=>x.CreatedAt > monthAgo).ToListAsync();
             return Ok(transactions);
         }
     }
